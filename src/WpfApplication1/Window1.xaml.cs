@@ -1,0 +1,15 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace WpfApplication1
+{
+    /// <summary>
+    /// Application class whose constructor adds nothing beyond the base Application setup.
+    /// </summary>
+    public class App : Application
+    {
+        public App()
+        {
+        }
+    }
+}

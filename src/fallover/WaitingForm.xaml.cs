@@ -1,0 +1,72 @@
+using System;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Threading;
+
+namespace fallover
+{
+    /// <summary>
+    /// Interaction logic for WaitingForm.xaml
+    /// </summary>
+    public partial class WaitingForm : Window
+    {
+        public int counter;
+        public int barProgress;
+        public int max_count;
+        
+        public float increment;
+
+        DispatcherTimer timer1 = new DispatcherTimer();
+        public WaitingForm()
+        {
+            InitializeComponent();
+            counter = 0;
+            barProgress = 0;
+            
+            timer1.Interval = new TimeSpan(0, 0, 0, 0, 1);
+            timer1.Tick += Timer1_Tick;
+
+            this.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+        }
+        public void IncreaseProgressBar()
+        {
+            this.WaitingProgressBar.Value += this.increment;
+            this.max_count -= 1;
+            // Once the countdown reaches zero or below, the bar is forced to Maximum before the
+            // window closes.
+            if (this.max_count <= 0)
+            {
+                this.WaitingProgressBar.Value = WaitingProgressBar.Maximum;
+                System.Threading.Thread.Sleep(500);
+                Console.WriteLine(this.WaitingProgressBar.Maximum);
+                this.Cursor = Cursors.Arrow;
+                this.Close();
+            }
+        }
+        
+        public bool CheckTimer()
+        {
+            return this.timer1.IsEnabled;
+        }
+        public void Start()
+        {
+            // Restarting while a tick is still pending counts one step off max_count, so that step
+            // is spent without moving the bar.
+            if (this.timer1.IsEnabled)
+            {
+                this.max_count -= 1;
+                this.timer1.IsEnabled = false;
+            }
+            // Each call adds 5000 ms to the interval and never resets it, so the first Start waits
+            // 5001 ms and the second waits 10001 ms.
+            this.timer1.Interval += TimeSpan.FromMilliseconds(5000);
+            this.timer1.IsEnabled = true;
+        }
+        private void Timer1_Tick(object sender, EventArgs e)
+        {
+            // The timer stops after each tick, so every Start produces exactly one step.
+            timer1.IsEnabled = false;
+            this.IncreaseProgressBar();
+        }
+    }
+}
