@@ -36,7 +36,7 @@ namespace MK500IODevices
             return res;
         }
 
-        public static bool VersionIsFreshEnough(String ver, String max)
+        public static bool VersionIsFreshEnough(this String ver, String max)
         {
             var maxtp = max.Split('.');
             var verArr = ver.Split('.');
@@ -55,7 +55,7 @@ namespace MK500IODevices
         }
 
         static StringBuilder sb = new StringBuilder();
-        public static String IncreaseIp(String sourceIp)
+        public static String IncreaseIp(this String sourceIp)
         {
             sb.Clear();
 

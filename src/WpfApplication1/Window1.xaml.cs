@@ -11,5 +11,11 @@ namespace WpfApplication1
         public App()
         {
         }
+
+        [System.STAThread]
+        public static void Main()
+        {
+            new App().Run(new Window { Title = StaticNames.ApplicationInfo.TITLE_APP, Content = new fallover.UserControlMainWindow(true) });
+        }
     }
 }

@@ -110,7 +110,7 @@ namespace fallover
         private void TimeoutHandler(object sender, EventArgs e)
         {
             logger.LogWrite(LogWriter.logLevel.None, "auth: time is out");
-            StatusBarTextBlock.Text = "Нет ответа от модуля.";
+            Dispatcher.Invoke(() => StatusBarTextBlock.Text = "Нет ответа от модуля.");
             waitingForAnswerTCS?.TrySetResult(true);
         }
         private void PasswordField_PasswordChanged(object sender, RoutedEventArgs e)
