@@ -29,72 +29,23 @@ namespace fallover
         }
 
         /// <summary>
-        /// True only for four dot-separated decimal octets of one to three digits, each 0-255.
-        /// Shorthand such as "10.1" and signs or spaces are rejected.
+        /// True only for an address written as four dot-separated numbers.
         /// </summary>
         public bool ValidateIPv4(string text)
         {
-            return TryParseOctets(text, out _);
-        }
-
-        private static bool TryParseOctets(string text, out byte[] octets)
-        {
-            octets = new byte[4];
-            if (string.IsNullOrEmpty(text))
-            {
-                return false;
-            }
-
-            var parts = text.Split('.');
-            if (parts.Length != 4)
-            {
-                return false;
-            }
-
-            for (var index = 0; index < 4; index++)
-            {
-                var part = parts[index];
-                if (part.Length == 0 || part.Length > 3)
-                {
-                    return false;
-                }
-
-                var value = 0;
-                foreach (var symbol in part)
-                {
-                    if (symbol < '0' || symbol > '9')
-                    {
-                        return false;
-                    }
-
-                    value = value * 10 + (symbol - '0');
-                }
-
-                if (value > 255)
-                {
-                    return false;
-                }
-
-                octets[index] = (byte) value;
-            }
-
-            return true;
+            return !string.IsNullOrEmpty(text) && text.Split('.').Length == 4 && IPAddress.TryParse(text, out _);
         }
 
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
-            IpAddressText.IpAddress = IpAddressText.IpAddress?.Trim();
-            // Built from the decimal octets, so a leading zero is not read as octal as
-            // IPAddress.Parse would.
-            if (!TryParseOctets(IpAddressText.IpAddress, out var octets))
+            if (!ValidateIPv4(IpAddressText.IpAddress))
             {
                 MessageBox.Show("Недопустимый IP-адрес: \"" + IpAddressText.IpAddress + "\"", "Внимание!",
                     MessageBoxButton.OK, MessageBoxImage.Hand);
-                IpAddressText.Focus();
                 return;
             }
 
-            IP = new IPAddress(octets);
+            IP = IPAddress.Parse(IpAddressText.IpAddress);
             DialogResult = true;
         }
     }
