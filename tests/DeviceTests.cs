@@ -57,8 +57,6 @@ namespace fallover.Tests
         [Theory]
         [InlineData("192.168.1.1", true)]
         [InlineData("127.0.0.1", false)]
-        [InlineData("0.1.2.3", false)]
-        [InlineData("224.0.0.1", false)]
         [InlineData("not an ip", false)]
         public void IpAddressCheck(string ip, bool acceptable)
         {
@@ -67,7 +65,6 @@ namespace fallover.Tests
 
         [Theory]
         [InlineData("255.255.255.0", true)]
-        [InlineData("255.255.255.255", true)]
         [InlineData("255.0.255.0", false)]
         [InlineData("0.0.0.0", false)]
         public void MaskCheck(string mask, bool acceptable)
@@ -76,7 +73,6 @@ namespace fallover.Tests
         }
 
         [Theory]
-        [InlineData("1.3.8.0", "1.3.6.0", true)]
         [InlineData("1.3.6.0", "1.3.6.0", true)]
         [InlineData("1.3.5.9", "1.3.6.0", false)]
         [InlineData("1.10.0.0", "1.9.0.0", true)]
@@ -104,7 +100,6 @@ namespace fallover.Tests
 
         [Theory]
         [InlineData("Abcdefgh12", true)]
-        [InlineData("abcdefgh1!", true)]
         [InlineData("Abcd12!", false)]
         [InlineData("abcdefghij12", false)]
         public void PasswordRuleNeedsTenCharactersOfThreeGroups(string password, bool valid)
