@@ -39,7 +39,7 @@ namespace fallover
 
         public List<ComboboxItem> allDevicesIpAddresses { get; }
         public bool triedToReloadPcapDevices;
-        public bool udpCommunicatorStarts { get; private set; }
+        public bool udpCommunicatorStarts => udpDevice?.Started == true;
         /// <summary>
         /// While false, queued requests wait; the one awaited is still answered.
         /// </summary>
@@ -104,6 +104,7 @@ namespace fallover
         {
             try
             {
+                StopCapture(device);
                 device?.Close();
                 device = null;
                 var opened = LibPcapLiveDeviceList.New()[deviceName];
@@ -161,28 +162,20 @@ namespace fallover
 
         public void startUDPListener()
         {
-            udpCommunicatorStarts = StartCapture(ref udpDevice, ReloadUdpDevice);
+            StartCapture(ref udpDevice, ReloadUdpDevice);
         }
 
         public void stopUDPListener()
         {
             StopCapture(udpDevice);
-            udpCommunicatorStarts = false;
         }
 
-        private static bool StartCapture(ref LibPcapLiveDevice device, Func<bool> reload)
+        private static void StartCapture(ref LibPcapLiveDevice device, Func<bool> reload)
         {
-            if (device == null && !reload())
-            {
-                return false;
-            }
-
-            if (!device.Started)
+            if ((device != null || reload()) && !device.Started)
             {
                 device.StartCapture();
             }
-
-            return true;
         }
 
         private static void StopCapture(LibPcapLiveDevice device)
