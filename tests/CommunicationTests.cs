@@ -85,6 +85,8 @@ namespace fallover.Tests
                 var row = cpu.createTableItem();
                 Assert.Equal("CPU503", row.Name);
                 Assert.Equal("127.0.0.1|0.0.0.0", row.ETH0);
+                Assert.Equal("RESOURCE1", row.ResourceName);
+                Assert.Equal("Да", row.PowerlinkSupport);
                 Assert.Equal(found[0], row.Key);
             }
         }
@@ -109,6 +111,62 @@ namespace fallover.Tests
                 handler.stopUDPListener();
 
                 Assert.StartsWith("ntp;10.0.0.1;10.0.0.2;", cpu.lastResponseFull);
+            }
+        }
+
+        [Fact]
+        public void RequestStartsTheCaptureOfItsPath()
+        {
+            using (var controller = new Controller(new string[0]))
+            {
+                controller.Start();
+                var cpu = FindByIp();
+                handler.stopUDPListener();
+                Request(cpu, "get eth_count;", "answer");
+                handler.stopUDPListener();
+
+                Assert.Equal("eth_count;3", cpu.lastResponseFull);
+            }
+        }
+
+        [Fact]
+        public void PartitionedReplyIsAnsweredPartByPart()
+        {
+            using (var controller = new Controller(new[] {"--partition"}))
+            {
+                controller.Start();
+                var cpu = FindByIp();
+                var parts = new List<string>();
+                handler.onCPU501AnswerReceived += (sender, key) => parts.Add(handler.getCPU(key).lastResponseFull);
+                handler.RequestEnqueue(cpu, "get apps_version;", 3000);
+                WaitFor(() => Events().Contains("empty"));
+                handler.stopUDPListener();
+
+                Assert.True(cpu.PartitionSupport);
+                Assert.True(parts.Count > 1);
+                Assert.Equal(Enumerable.Repeat("answer", parts.Count).Append("empty"), Events());
+                var payloads = parts.Select(part => part.Split(new[] {':'}, 3)).ToList();
+                var reply = string.Concat(payloads.Select(part => part[2]));
+                Assert.Equal(Enumerable.Range(1, parts.Count).Select(part => part.ToString()), payloads.Select(part => part[0]));
+                Assert.All(payloads, part => Assert.Equal(reply.Length.ToString(), part[1]));
+                Assert.StartsWith("apps_version;1.2.0.0;", reply);
+            }
+        }
+
+        [Fact]
+        public void QueueGoesOnWhenAnAnswerHandlerThrows()
+        {
+            using (var controller = new Controller(new string[0]))
+            {
+                controller.Start();
+                var cpu = FindByIp();
+                handler.onCPU501AnswerReceived += (sender, key) => throw new InvalidOperationException();
+                handler.RequestEnqueue(cpu, "get eth_count;", 3000);
+                handler.RequestEnqueue(cpu, "get ntp;", 3000);
+                WaitFor(() => Events().Contains("empty"));
+                handler.stopUDPListener();
+
+                Assert.Equal(new[] {"answer", "answer", "empty"}, Events());
             }
         }
 

@@ -20,7 +20,8 @@ namespace fallover
     /// frames of ACP_ETHER_TYPE to and from its MAC, or UDP datagrams to ACP_UDP_PORT of its IP,
     /// whose replies are captured so that their source MAC is known. Requests go out one at a time
     /// from a queue, Blowfish-CBC encrypted and base64 encoded, each behind the controller's prefix
-    /// in a field of KEY_LEN characters. Events are raised on the capture and timer threads.
+    /// in a field of KEY_LEN characters; sending starts the capture of the controller's path. Events
+    /// are raised on the capture and timer threads.
     /// </summary>
     public class SharpPcapHandler
     {
@@ -39,7 +40,13 @@ namespace fallover
 
         public List<ComboboxItem> allDevicesIpAddresses { get; }
         public bool triedToReloadPcapDevices;
-        public bool udpCommunicatorStarts => udpDevice?.Started == true;
+        public bool udpCommunicatorStarts
+        {
+            get
+            {
+                return udpDevice?.Started == true;
+            }
+        }
         /// <summary>
         /// While false, queued requests wait; the one awaited is still answered.
         /// </summary>
@@ -221,10 +228,12 @@ namespace fallover
             var payload = Encoding.ASCII.GetBytes(Convert.ToBase64String(cpu.blowfishCrypter.Encrypt_CBC(plain)));
             if (cpu.useUdp)
             {
+                startUDPListener();
                 SendDatagram(cpu.IP, payload);
             }
             else
             {
+                startACPListener();
                 SendFrame(cpu.MAC, payload);
             }
         }
@@ -455,7 +464,8 @@ namespace fallover
 
         /// <summary>
         /// A reply is taken only from the controller whose request is awaited. Its handlers run
-        /// before the next request is sent, as that clears the controller's last response.
+        /// before the next request is sent, as that clears the controller's last response; the
+        /// request is released even when a handler throws.
         /// </summary>
         private void ReplyArrived(string text, Func<CPU50x_LLDPDevice, bool> sentBy)
         {
@@ -494,27 +504,32 @@ namespace fallover
                 }
             }
 
-            if (answers)
+            try
             {
-                onCPU501AnswerReceived?.Invoke(this, request.Cpu.tableKey);
-            }
-            else
-            {
-                logger.LogWrite(LogWriter.logLevel.Testing, $"Wrong answer for: {request.Command}: {request.Cpu.lastResponseFull}");
-                onWrongAnswerReceived?.Invoke(this, EventArgs.Empty);
-            }
-
-            lock (queueLock)
-            {
-                if (awaited == request)
+                if (answers)
                 {
-                    if (complete)
+                    onCPU501AnswerReceived?.Invoke(this, request.Cpu.tableKey);
+                }
+                else
+                {
+                    logger.LogWrite(LogWriter.logLevel.Testing, $"Wrong answer for: {request.Command}: {request.Cpu.lastResponseFull}");
+                    onWrongAnswerReceived?.Invoke(this, EventArgs.Empty);
+                }
+            }
+            finally
+            {
+                lock (queueLock)
+                {
+                    if (awaited == request)
                     {
-                        awaited = null;
-                    }
-                    else
-                    {
-                        request.Answered = false;
+                        if (complete)
+                        {
+                            awaited = null;
+                        }
+                        else
+                        {
+                            request.Answered = false;
+                        }
                     }
                 }
             }
