@@ -67,7 +67,7 @@ namespace fallover
             }
 
             elementAllowedIp.AllowedIP = IPAddress.Parse(address).ToString();
-            elementAllowedIp.Mask = mask;
+            elementAllowedIp.Mask = IPAddress.Parse(mask).ToString();
             elementAllowedIp.Interface = selectedInterface;
             elementAllowedIp.Status = TurnOnAllowedIp.IsChecked == true;
             elementAllowedIp.Check = true;

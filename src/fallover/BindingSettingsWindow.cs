@@ -12,6 +12,9 @@ namespace fallover
     /// </summary>
     public class BindingSettingsWindow : INotifyPropertyChanged
     {
+        private const string NO_INTERFACE_TEXT = "Нет";
+        private const string NO_INTERFACE_VALUE = "eth_";
+
         private string title;
         public string Title
         {
@@ -1326,14 +1329,17 @@ namespace fallover
 
         /// <summary>
         /// Empties the four special-interface combo sources in place rather than replacing them, so
-        /// the collections the combos are bound to are the ones refilled afterwards.
+        /// the collections the combos are bound to are the ones refilled afterwards. The uplink and
+        /// powerlink lists keep at index 0 the entry for no interface, "eth_" as "set specials" sends it.
         /// </summary>
         public void ClearCombosItemsSources()
         {
             InterfaceIP.Clear();
             InterfaceDatalinkIP.Clear();
             InterfaceUplinkIP.Clear();
+            InterfaceUplinkIP.Add(new ComboboxItem {Text = NO_INTERFACE_TEXT, Value = NO_INTERFACE_VALUE});
             InterfacePowerlinkIP.Clear();
+            InterfacePowerlinkIP.Add(new ComboboxItem {Text = NO_INTERFACE_TEXT, Value = NO_INTERFACE_VALUE});
         }
 
         #region INotifyPropertyChanged

@@ -9,8 +9,14 @@ namespace fallover
     {
         public string IpAddress
         {
-            get => Text;
-            set => Text = value;
+            get
+            {
+                return Text;
+            }
+            set
+            {
+                Text = value;
+            }
         }
     }
 }

@@ -43,10 +43,26 @@ namespace fallover
             }
 
             var groups = 0;
-            if (password.Any(c => (c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z'))) groups++;
-            if (password.Any(char.IsDigit)) groups++;
-            if (password.Any(char.IsUpper) && password.Any(char.IsLower)) groups++;
-            if (password.Any(c => !char.IsLetterOrDigit(c))) groups++;
+            if (password.Any(c => (c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z')))
+            {
+                groups++;
+            }
+
+            if (password.Any(char.IsDigit))
+            {
+                groups++;
+            }
+
+            if (password.Any(char.IsUpper) && password.Any(char.IsLower))
+            {
+                groups++;
+            }
+
+            if (password.Any(c => !char.IsLetterOrDigit(c)))
+            {
+                groups++;
+            }
+
             return groups >= 3;
         }
     }

@@ -70,7 +70,7 @@ namespace fallover
             }
 
             elementRoute.NetworkIP = IPAddress.Parse(network).ToString();
-            elementRoute.Mask = mask;
+            elementRoute.Mask = IPAddress.Parse(mask).ToString();
             elementRoute.GatewayIP = IPAddress.Parse(gateway).ToString();
             elementRoute.Check = true;
             DialogResult = true;
