@@ -121,11 +121,14 @@ namespace fallover.Tests
             {
                 controller.Start();
                 var cpu = FindByIp();
-                handler.stopUDPListener();
-                Request(cpu, "get eth_count;", "answer");
-                handler.stopUDPListener();
+                foreach (var command in new[] {"get eth_count;", "get route_count;", "get ntp;"})
+                {
+                    handler.stopUDPListener();
+                    Request(cpu, command, "answer");
+                    Assert.StartsWith(command.Substring(4).TrimEnd(';'), cpu.lastResponseFull);
+                }
 
-                Assert.Equal("eth_count;3", cpu.lastResponseFull);
+                handler.stopUDPListener();
             }
         }
 

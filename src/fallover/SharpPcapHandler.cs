@@ -179,7 +179,7 @@ namespace fallover
 
         private static void StartCapture(ref LibPcapLiveDevice device, Func<bool> reload)
         {
-            if ((device != null || reload()) && !device.Started)
+            if (device?.Started != true && reload())
             {
                 device.StartCapture();
             }
