@@ -70,6 +70,8 @@ namespace fallover
             // Resumes on the UI thread, so the status bar and DialogResult can be set directly
             // below.
             await waitingForAnswerTCS.Task;
+            pcapHandler.onCPU501AnswerReceived -= AnswerReceivedHandler;
+            pcapHandler.TimeIsUp -= TimeoutHandler;
             // Substring match. "ok" is tested before "fail", so a reply containing both counts as
             // success.
             if (message.Contains("ok"))

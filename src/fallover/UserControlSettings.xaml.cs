@@ -1520,7 +1520,7 @@ namespace fallover
                     controlFromDataACP = BindingUserInterface.EthFormData.First(x => x.TagName == ip_eth);
                     controlFromDataACP.IP_Primary = e.PrimaryDataIP;
                     controlFromDataACP.IP_Secondary = e.SecondaryDataIP;
-                    controlFromDataACP.InterfaceIsOff = e.PrimaryIP == e.SecondaryIP && e.PrimaryIP == "0.0.0.0";
+                    controlFromDataACP.InterfaceIsOff = e.PrimaryDataIP == e.SecondaryDataIP && e.PrimaryDataIP == "0.0.0.0";
                 }
             }
             catch (Exception ex)
@@ -1855,7 +1855,7 @@ namespace fallover
                             }
                         }
 
-                        if (ip_alias != "" && ip_sec_alias != "" && mask_ != 0)
+                        if (ip_alias != "" && (!failoverSupports || ip_sec_alias != "") && mask_ != 0)
                         {
                             if (failoverSupports && !data.InterfaceIsOff && ip_ == ip_sec_)
                             {
@@ -2646,6 +2646,11 @@ namespace fallover
         private void ActionOnClose()
         {
             readyToAcceptMessages = false;
+            mediator.OnSendDataToCPU -= ReceiveFailoverDataFromACP;
+            pcapHandler.queueIsEmpty -= AllowRefresh;
+            // Without its handlers the closed window can be collected; its finalizer must not stop
+            // the listeners and the queue that later windows and searches use.
+            GC.SuppressFinalize(this);
         }
 
 

@@ -57,9 +57,8 @@ namespace fallover
                 this.max_count -= 1;
                 this.timer1.IsEnabled = false;
             }
-            // Each call adds 5000 ms to the interval and never resets it, so the first Start waits
-            // 5001 ms and the second waits 10001 ms.
-            this.timer1.Interval += TimeSpan.FromMilliseconds(5000);
+            // Each Start waits 5000 ms for its step.
+            this.timer1.Interval = TimeSpan.FromMilliseconds(5000);
             this.timer1.IsEnabled = true;
         }
         private void Timer1_Tick(object sender, EventArgs e)

@@ -427,7 +427,7 @@ namespace fallover
 
         private void NoNeedToWaitForAnswer(object sender, EventArgs e)
         {
-            settings.uiContext.Send(x => { settings.waitForm.Start(); }, null);
+            settings?.uiContext.Send(x => { settings.waitForm.Start(); }, null);
         }
 
         private void BlinkTimer_Tick(object sender, EventArgs e)
@@ -559,12 +559,18 @@ namespace fallover
             {
                 outputCMD = streamReader.ReadToEnd();
             }
+            process.WaitForExit();
+            process.Dispose();
             return outputCMD;
         }
 
         private void DevicesListView_DoubleClicked(object sender, MouseButtonEventArgs e)
         {
-            Settings_Click(sender, e);
+            // Like the settings button, a double click opens the settings of a selected row only.
+            if (DeviceList.SelectedIndex >= 0)
+            {
+                Settings_Click(sender, e);
+            }
         }
 
         private async void Settings_Click(object sender, RoutedEventArgs e)
@@ -624,6 +630,7 @@ namespace fallover
                         // This blocks until the settings dialog closes; OK triggers a new device
                         // search.
                         bool? result = settings.ShowDialog();
+                        settings = null;
                         pcapHandler.StopQueueTimers();
                         DeviceList.Focus();
 
@@ -837,8 +844,8 @@ namespace fallover
         }
 
         /// <summary>
-        /// Disables the main window while checking and re-enables it on normal exit; the timeout
-        /// path returns false without re-enabling it.
+        /// Disables the main window while checking and re-enables it on every exit; a timeout
+        /// returns false.
         /// </summary>
         private async Task<bool> CheckAuth()
         {
@@ -868,6 +875,9 @@ namespace fallover
                     }
                     else
                     {
+                        isCheckingAuth = false;
+                        Cursor = Cursors.Arrow;
+                        BindingUserInterface.MainWindowGroupEnabled(true);
                         return false;
                     }
                 }
