@@ -280,6 +280,10 @@ namespace MK500IODevices
                                     foreach (string item in tp)
                                     {
                                         dtp = item.Split('=');
+                                        if (dtp.Length < 2)
+                                        {
+                                            continue;
+                                        }
                                         if (item.Contains("VendorID"))
                                         {
                                             VendorID = dtp[1].Trim(' ', ';');
@@ -483,7 +487,7 @@ namespace MK500IODevices
 
         private bool initBfchNew()
         {
-            MD5 md5Hash = MD5.Create();
+            using MD5 md5Hash = MD5.Create();
             try
             {
 

@@ -20,6 +20,10 @@ namespace MK500IODevices
             try
             {
                 result = UInt64.Parse(inputVal, NumberStyles.Integer, CultureInfo.CurrentCulture.NumberFormat);
+                if (result >> 48 != 0)
+                {
+                    throw new OverflowException();
+                }
             }
             catch (OverflowException)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Net.Sockets;
 
 namespace MK500IODevices
 {
@@ -11,7 +12,7 @@ namespace MK500IODevices
         {
             ip_value = convertIptoULong(ip_text);
 
-            if (IPAddress.TryParse(ip_text, out var ipAddress))
+            if (IPAddress.TryParse(ip_text, out var ipAddress) && ipAddress.AddressFamily == AddressFamily.InterNetwork)
             {
                 var address = ipAddress.GetAddressBytes();
 
@@ -43,7 +44,7 @@ namespace MK500IODevices
 
         public uint convertIptoULong(string iptext)
         {
-            if (IPAddress.TryParse(iptext, out var ipAddress))
+            if (IPAddress.TryParse(iptext, out var ipAddress) && ipAddress.AddressFamily == AddressFamily.InterNetwork)
             {
                 var address = ipAddress.GetAddressBytes();
                 return (((uint)address[0]) << 24) + ((uint)address[1] << 16) +
