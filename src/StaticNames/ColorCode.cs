@@ -1,15 +1,3 @@
-using System.Management;
-using Microsoft.Win32.TaskScheduler;
-using System.ServiceProcess;
-using System.Windows.Forms;
-using System.Timers;
-using SharpPcap;
-using SharpPcap.LibPcap;
-using PacketDotNet;
-using System.Security.Principal;
-using Window = System.Windows.Window;
-using Application = System.Windows.Application;
-
 namespace StaticNames
 {
     /// <summary>

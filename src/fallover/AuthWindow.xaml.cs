@@ -1,12 +1,10 @@
 using MK500IODevices;
 using System;
-using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
-using MK500IODevices;
 
 namespace fallover
 {
