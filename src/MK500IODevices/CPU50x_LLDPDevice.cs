@@ -240,9 +240,9 @@ namespace MK500IODevices
                                 {
                                     if (valueLen >= 2)
                                     {
-                                        int lr = value_bytes[1] + value_bytes[0] * 0x100;
-                                        value = lr.ToString();
-                                        this.TTL = lr;
+                                        int ttl = value_bytes[1] + value_bytes[0] * 0x100;
+                                        value = ttl.ToString();
+                                        this.TTL = ttl;
                                         break;
                                     }
                                     else
@@ -275,33 +275,33 @@ namespace MK500IODevices
                                 {
                                     value = System.Text.Encoding.ASCII.GetString(value_bytes);
                                     // get VendorID, ProductCode, RevisionNumber, SerialNumber
-                                    string[] tp = value.Split(' ');
-                                    string[] dtp;
-                                    foreach (string item in tp)
+                                    string[] words = value.Split(' ');
+                                    string[] pair;
+                                    foreach (string item in words)
                                     {
-                                        dtp = item.Split('=');
-                                        if (dtp.Length < 2)
+                                        pair = item.Split('=');
+                                        if (pair.Length < 2)
                                         {
                                             continue;
                                         }
                                         if (item.Contains("VendorID"))
                                         {
-                                            VendorID = dtp[1].Trim(' ', ';');
+                                            VendorID = pair[1].Trim(' ', ';');
                                             continue;
                                         }
                                         if (item.Contains("ProductCode"))
                                         {
-                                            ProductCode = dtp[1].Trim(' ', ';');
+                                            ProductCode = pair[1].Trim(' ', ';');
                                             continue;
                                         }
                                         if (item.Contains("RevisionNumber"))
                                         {
-                                            RevisionNumber = dtp[1].Trim(' ', ';');
+                                            RevisionNumber = pair[1].Trim(' ', ';');
                                             continue;
                                         }
                                         if (item.Contains("SerialNumber"))
                                         {
-                                            SerialNumber = dtp[1].Trim(' ', ';');
+                                            SerialNumber = pair[1].Trim(' ', ';');
                                             continue;
                                         }
                                     }
@@ -373,29 +373,29 @@ namespace MK500IODevices
             responseArgs = new List<string>();
             useUdp = udp;
             initCPUParameters();
-            List<string> votedArray = message.Split(';').ToList();
-            votedArray.RemoveAt(0);
+            List<string> handshakeFields = message.Split(';').ToList();
+            handshakeFields.RemoveAt(0);
 
-            if (votedArray.Count >= idPlainDataCount)
+            if (handshakeFields.Count >= idPlainDataCount)
             {
-                string test = "ISaGRAF Workbench ACP";
+                string expectedSign = "ISaGRAF Workbench ACP";
                 TTL = 0;
-                SwVersion = votedArray[idDataSwVersion];
-                VendorID = String.Format("0x{0:X8}", Convert.ToUInt32(votedArray[idDataVendorIDIndex]));
-                ProductCode = votedArray[idDataProductCodeIndex];
-                RevisionNumber = String.Format("0x{0:X8}", Convert.ToUInt32(votedArray[idDataRevisionNumberIndex]));
-                SerialNumber = votedArray[idDataSerialIndex];
+                SwVersion = handshakeFields[idDataSwVersion];
+                VendorID = String.Format("0x{0:X8}", Convert.ToUInt32(handshakeFields[idDataVendorIDIndex]));
+                ProductCode = handshakeFields[idDataProductCodeIndex];
+                RevisionNumber = String.Format("0x{0:X8}", Convert.ToUInt32(handshakeFields[idDataRevisionNumberIndex]));
+                SerialNumber = handshakeFields[idDataSerialIndex];
                 IP = ip;
 
-                if (votedArray.Count >= (idDataPartitionSupportIndex + 1))
+                if (handshakeFields.Count >= (idDataPartitionSupportIndex + 1))
                 {
-                    PartitionSupport = Convert.ToBoolean(Convert.ToInt32(votedArray[idDataPartitionSupportIndex]));
+                    PartitionSupport = Convert.ToBoolean(Convert.ToInt32(handshakeFields[idDataPartitionSupportIndex]));
                 }
 
 
                 if (useUdp)
                 {
-                    MAC = PhysicalAddress.Parse(Extensions.ParseUInt48(votedArray[idDataEth0MACIndex]));
+                    MAC = PhysicalAddress.Parse(Extensions.ParseUInt48(handshakeFields[idDataEth0MACIndex]));
                 }
                 else
                 {
@@ -412,36 +412,36 @@ namespace MK500IODevices
                 if (initBfch())
                 {
                     byte[] decoded;
-                    if (votedArray.Count > idPlainDataCount)
+                    if (handshakeFields.Count > idPlainDataCount)
                     {
-                        decoded = Convert.FromBase64String(votedArray[idPlainDataCount]);
+                        decoded = Convert.FromBase64String(handshakeFields[idPlainDataCount]);
                     }
                     else
                     {
-                        decoded = Convert.FromBase64String(votedArray[idDataSignIndex]);
+                        decoded = Convert.FromBase64String(handshakeFields[idDataSignIndex]);
                     }
-                    byte[] test2 = blowfishCrypter.Decrypt_CBC(decoded);
-                    string dec = Encoding.ASCII.GetString(test2).Replace("\0", string.Empty);
-                    if (dec != test)
+                    byte[] decryptedBytes = blowfishCrypter.Decrypt_CBC(decoded);
+                    string decryptedSign = Encoding.ASCII.GetString(decryptedBytes).Replace("\0", string.Empty);
+                    if (decryptedSign != expectedSign)
                     {
                         logger.LogWrite(LogWriter.logLevel.Testing, "use new decyptor");
                         useOldCryptAlgorithm = false;
                         if (initBfch())
                         {
-                            if (votedArray.Count > idPlainDataCount)
+                            if (handshakeFields.Count > idPlainDataCount)
                             {
-                                decoded = Convert.FromBase64String(votedArray[idPlainDataCount]);
+                                decoded = Convert.FromBase64String(handshakeFields[idPlainDataCount]);
                             }
                             else
                             {
-                                decoded = Convert.FromBase64String(votedArray[idDataSignIndex]);
+                                decoded = Convert.FromBase64String(handshakeFields[idDataSignIndex]);
                             }
-                            test2 = blowfishCrypter.Decrypt_CBC(decoded);
-                            dec = Encoding.ASCII.GetString(test2).Replace("\0", string.Empty);
+                            decryptedBytes = blowfishCrypter.Decrypt_CBC(decoded);
+                            decryptedSign = Encoding.ASCII.GetString(decryptedBytes).Replace("\0", string.Empty);
                         }
                     }
 
-                    this.IsValid = dec == test;
+                    this.IsValid = decryptedSign == expectedSign;
                 }
             }
             else
@@ -585,11 +585,11 @@ namespace MK500IODevices
                 responseCode = "";
                 responseArgs.Clear();
 
-                List<string> votedArray = lastResponseFull.Split(';').ToList();
-                if (votedArray.Count > 1)
+                List<string> responseFields = lastResponseFull.Split(';').ToList();
+                if (responseFields.Count > 1)
                 {
-                    responseCode = votedArray[0];
-                    responseArgs = votedArray.GetRange(1, votedArray.Count - 1);
+                    responseCode = responseFields[0];
+                    responseArgs = responseFields.GetRange(1, responseFields.Count - 1);
                     if ((responseCode == "ISaGRAF Workbench ACP") && (responseArgs.Count >= idDataCount))
                     {
                         idData = responseArgs.ToList();
@@ -603,7 +603,7 @@ namespace MK500IODevices
                 }
                 else
                 {
-                    responseCode = votedArray[0];
+                    responseCode = responseFields[0];
                 }
             }
         }

@@ -40,17 +40,17 @@ namespace MK500IODevices
             return res;
         }
 
-        public static bool VersionIsFreshEnough(this String ver, String max)
+        public static bool VersionIsFreshEnough(this String ver, String minVersion)
         {
-            var maxtp = max.Split('.');
-            var verArr = ver.Split('.');
+            var minParts = minVersion.Split('.');
+            var verParts = ver.Split('.');
             for (int i = 0; i < 4; i++)
             {
-                if (Int32.Parse(verArr[i]) > Int32.Parse(maxtp[i])) {
+                if (Int32.Parse(verParts[i]) > Int32.Parse(minParts[i])) {
                     return true;
                 }
                 
-                if (Int32.Parse(verArr[i]) < Int32.Parse(maxtp[i]))
+                if (Int32.Parse(verParts[i]) < Int32.Parse(minParts[i]))
                 {
                     return false;
                 }

@@ -98,14 +98,10 @@ namespace StaticNames
 
 
 		public const string CMD_SET_ETH = "set eth_"; // set конфигурация сетевого интерфейса
-		/// <summary>
-		/// The first letter of this name is the Cyrillic С, as in СMD_GET_ROUTE, so a search for
-		/// the Latin spelling misses both.
-		/// </summary>
-		public const string СMD_GET_ETH = "get eth_"; // get конфигурация сетевого интерфейса
+		public const string CMD_GET_ETH = "get eth_"; // get конфигурация сетевого интерфейса
 
 		public const string CMD_SET_ROUTE = "set route_"; // set конфигурация маршрута
-		public const string СMD_GET_ROUTE = "get route_"; // get конфигурация маршрута
+		public const string CMD_GET_ROUTE = "get route_"; // get конфигурация маршрута
 
 		public const string CMD_GET_NTP = "get ntp"; // get текущее состояние NTP
 

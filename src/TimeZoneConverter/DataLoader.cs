@@ -47,8 +47,8 @@ namespace TimeZoneConverter
 				{
 					var fields = line.Split(',');
 
-					var territory = fields[0];
-					var windows = fields[1];
+					var windows = fields[0];
+					var territory = fields[1];
 
 					var ianaNames = fields[2].Split();
 					string ianaCanonicalName;
@@ -59,18 +59,18 @@ namespace TimeZoneConverter
 
 					// The windowsMap gets the canonical IANA name
 
-					var windowsKey = $"{windows}|{territory}";
-					// The key joins the Windows id and territory with a bar, e.g. "W" and "001"
-					// give "W|001". A repeated pair makes Add throw.
+					var windowsKey = $"{territory}|{windows}";
+					// The key joins the territory and Windows id with a bar, e.g. "001" and "W"
+					// give "001|W". A repeated pair makes Add throw.
 					windowsMap.Add(windowsKey, ianaCanonicalName);
 
-					foreach (var i in ianaNames)
+					foreach (var ianaName in ianaNames)
 					{
-						// The first territory seen for an IANA name wins, and later rows never
+						// The first Windows id seen for an IANA name wins, and later rows never
 						// overwrite it.
-						if (!ianaMap.ContainsKey(i))
+						if (!ianaMap.ContainsKey(ianaName))
 						{
-							ianaMap.Add(i, territory);
+							ianaMap.Add(ianaName, windows);
 						}
 					}
 				}
@@ -80,7 +80,7 @@ namespace TimeZoneConverter
 				{
 					if (!ianaMap.ContainsKey(kvp.Key))
 					{
-						// An alias takes its canonical name's territory. A canonical name absent
+						// An alias takes its canonical name's Windows id. A canonical name absent
 						// from the mapping rows throws here and ends in the catch.
 						ianaMap.Add(kvp.Key, ianaMap[kvp.Value]);
 					}

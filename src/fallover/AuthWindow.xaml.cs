@@ -60,9 +60,9 @@ namespace fallover
             message = string.Empty;
             // Only the hash goes into the request. On success, the same hash is kept as the
             // module's prefix.
-            string gotPassword = PasswordManager.HashValue(cpu, password);
+            string passwordHash = PasswordManager.HashValue(cpu, password);
             waitingForAnswerTCS = new TaskCompletionSource<bool>();
-            pcapHandler.RequestEnqueue(cpu, "check password " + gotPassword, 3000);
+            pcapHandler.RequestEnqueue(cpu, "check password " + passwordHash, 3000);
             pcapHandler.onCPU501AnswerReceived += AnswerReceivedHandler;
             pcapHandler.TimeIsUp += TimeoutHandler;
             // Resumes on the UI thread, so the status bar and DialogResult can be set directly
@@ -74,7 +74,7 @@ namespace fallover
             // success.
             if (message.Contains("ok"))
             {
-                cpu.Prefix = gotPassword;
+                cpu.Prefix = passwordHash;
                 // Setting DialogResult closes a window shown with ShowDialog and returns true to
                 // the caller.
                 DialogResult = true;

@@ -1887,8 +1887,8 @@ namespace fallover
                     }
                 }
 
-                var boolean = resPr.GroupBy(xx => xx.Ip_uint).FirstOrDefault(xx => xx.Count() > 1) != null;
-                if (boolean)
+                var sameSubnet = resPr.GroupBy(xx => xx.Ip_uint).FirstOrDefault(xx => xx.Count() > 1) != null;
+                if (sameSubnet)
                 {
                     var message = "";
                     foreach (var item in resPr.GroupBy(xx => xx.Ip_uint).FirstOrDefault(xx => xx.Count() > 1))
@@ -1905,8 +1905,8 @@ namespace fallover
 
                 if (failoverSupports)
                 {
-                    boolean = resSe.GroupBy(xx => xx.Ip_uint).FirstOrDefault(xx => xx.Count() > 1) != null;
-                    if (boolean)
+                    sameSubnet = resSe.GroupBy(xx => xx.Ip_uint).FirstOrDefault(xx => xx.Count() > 1) != null;
+                    if (sameSubnet)
                     {
                         var message = "";
                         foreach (var item in resSe.GroupBy(xx => xx.Ip_uint).FirstOrDefault(xx => xx.Count() > 1))
@@ -2829,16 +2829,16 @@ namespace fallover
 
         private void SetEncryptSettings_Click(object sender, RoutedEventArgs e)
         {
-            var c1 = BindingUserInterface.CertFilenameText.Trim();
-            var c2 = BindingUserInterface.KeyFilenameText.Trim();
+            var certFilename = BindingUserInterface.CertFilenameText.Trim();
+            var keyFilename = BindingUserInterface.KeyFilenameText.Trim();
 
-            if (c1.Length == 0 || c2.Length == 0)
+            if (certFilename.Length == 0 || keyFilename.Length == 0)
             {
                 System.Windows.MessageBox.Show("Имена файлов не должны быть пустыми", "ВНИМАНИЕ!");
                 return;
             }
 
-            if (c1.Length > 255 || c2.Length > 255)
+            if (certFilename.Length > 255 || keyFilename.Length > 255)
             {
                 System.Windows.MessageBox.Show("Имена файлов не должны превышать 255 символов", "ВНИМАНИЕ!");
                 return;
@@ -2846,20 +2846,20 @@ namespace fallover
 
             var bad_chars = "*/,;: ".ToCharArray();
 
-            if (c1.IndexOfAny(bad_chars) != -1 || c2.IndexOfAny(bad_chars) != -1)
+            if (certFilename.IndexOfAny(bad_chars) != -1 || keyFilename.IndexOfAny(bad_chars) != -1)
             {
                 System.Windows.MessageBox.Show("Имена файлов не должны содержать символы \"*/,:;\" или пробел",
                     "ВНИМАНИЕ!");
                 return;
             }
 
-            if (c1.Contains("..") || c2.Contains(".."))
+            if (certFilename.Contains("..") || keyFilename.Contains(".."))
             {
                 System.Windows.MessageBox.Show("Имена файлов не должны содержать две точки (\"..\")", "ВНИМАНИЕ!");
                 return;
             }
 
-            sendCommand = "apply encrypt setting " + c2 + ";" + c1 + ";";
+            sendCommand = "apply encrypt setting " + keyFilename + ";" + certFilename + ";";
             pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
         }
 

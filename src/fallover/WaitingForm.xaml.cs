@@ -16,15 +16,15 @@ namespace fallover
         
         public float increment;
 
-        DispatcherTimer timer1 = new DispatcherTimer();
+        DispatcherTimer stepTimer = new DispatcherTimer();
         public WaitingForm()
         {
             InitializeComponent();
             counter = 0;
             barProgress = 0;
             
-            timer1.Interval = new TimeSpan(0, 0, 0, 0, 1);
-            timer1.Tick += Timer1_Tick;
+            stepTimer.Interval = new TimeSpan(0, 0, 0, 0, 1);
+            stepTimer.Tick += StepTimer_Tick;
 
             this.WindowStartupLocation = WindowStartupLocation.CenterScreen;
         }
@@ -46,25 +46,25 @@ namespace fallover
         
         public bool CheckTimer()
         {
-            return this.timer1.IsEnabled;
+            return this.stepTimer.IsEnabled;
         }
         public void Start()
         {
             // Restarting while a tick is still pending counts one step off max_count, so that step
             // is spent without moving the bar.
-            if (this.timer1.IsEnabled)
+            if (this.stepTimer.IsEnabled)
             {
                 this.max_count -= 1;
-                this.timer1.IsEnabled = false;
+                this.stepTimer.IsEnabled = false;
             }
             // Each Start waits 5000 ms for its step.
-            this.timer1.Interval = TimeSpan.FromMilliseconds(5000);
-            this.timer1.IsEnabled = true;
+            this.stepTimer.Interval = TimeSpan.FromMilliseconds(5000);
+            this.stepTimer.IsEnabled = true;
         }
-        private void Timer1_Tick(object sender, EventArgs e)
+        private void StepTimer_Tick(object sender, EventArgs e)
         {
             // The timer stops after each tick, so every Start produces exactly one step.
-            timer1.IsEnabled = false;
+            stepTimer.IsEnabled = false;
             this.IncreaseProgressBar();
         }
     }

@@ -18,7 +18,7 @@ namespace fallover
     public partial class UserControlMainWindow : UserControl
     {
         private SharpPcapHandler pcapHandler;
-        private DispatcherTimer blinkTimer, blinkLengthTimer, scanLengthTimer, aTimer;
+        private DispatcherTimer blinkTimer, blinkLengthTimer, scanLengthTimer, findDeviceTimer;
         private CPU50x_LLDPDevice selectedCPU;
         public BindingMainWindow BindingUserInterface { get; set; } = new BindingMainWindow();
 
@@ -37,7 +37,7 @@ namespace fallover
         public Form form;
         private delegate void AddDeviceListViewFromCPUCallback(CPU50x_LLDPDevice cpu);
 
-        string[] resultFolderFTP;
+        string[] eth0Addresses;
         int firstSeparator, secondSeparator, partCmd, sizeCmd;
         bool packetAccepted;
 
@@ -72,8 +72,8 @@ namespace fallover
             // stop routine.
             blinkLengthTimer.Tick += ScanLengthTimer_Tick;
 
-            aTimer = new DispatcherTimer() { Interval = new TimeSpan(0, 0, 0, 0, 200) };
-            aTimer.Tick += FindDeviceTimer_Tick;
+            findDeviceTimer = new DispatcherTimer() { Interval = new TimeSpan(0, 0, 0, 0, 200) };
+            findDeviceTimer.Tick += FindDeviceTimer_Tick;
 
             scanLengthTimer = new DispatcherTimer() { Interval = new TimeSpan(0, 0, 0, 0, 10000) };
             scanLengthTimer.Tick += ScanLengthTimer_Tick;
@@ -186,7 +186,7 @@ namespace fallover
                 BindingUserInterface.EnableFolderFTP = false;
                 BindingUserInterface.EnableInterfaces = false;
                 scanLengthTimer.Start();
-                aTimer.Start();
+                findDeviceTimer.Start();
                 try
                 {
                     pcapHandler.startLLDPListener();
@@ -453,7 +453,7 @@ namespace fallover
         /// </summary>
         private void StopCycle()
         {
-            aTimer.Stop();
+            findDeviceTimer.Stop();
             scanLengthTimer.Stop();
             blinkTimer.Stop();
             blinkLengthTimer.Stop();
@@ -747,11 +747,11 @@ namespace fallover
                     try
                     {
                         id_eth0 = DeviceList.SelectedItems[0].GetType().GetProperty("ETH0").GetValue(DeviceList.SelectedItem, null).ToString();
-                        resultFolderFTP = id_eth0.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                        eth0Addresses = id_eth0.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
 
                         // An ETH0 column empty or holding only separators throws
                         // ArgumentOutOfRangeException here, which the catch below logs.
-                        if (!System.Net.IPAddress.TryParse(resultFolderFTP[0], out System.Net.IPAddress ftpAddress))
+                        if (!System.Net.IPAddress.TryParse(eth0Addresses[0], out System.Net.IPAddress ftpAddress))
                         {
                             logger.LogWrite(LogWriter.logLevel.Testing, "Invalid FTP address.");
                             return;
