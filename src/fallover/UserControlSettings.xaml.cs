@@ -51,9 +51,6 @@ namespace fallover
         private string ip_alias;
         private string ip_sec_alias;
         private string ip_gateway_alias;
-        private string mask_key;
-        private string ip_sec_key;
-        private string ip_key;
         private string[] versions;
         private string[] currentRsyslogParams;
         private bool allowedIpSupport;
@@ -1782,9 +1779,6 @@ namespace fallover
         {
             try
             {
-                ip_key = ":ip";
-                ip_sec_key = ":ip_sec";
-                mask_key = ":mask";
                 powerlinkEth = "----------";
 
                 if (BindingUserInterface.EnablePowerlinkIP)
@@ -1893,8 +1887,7 @@ namespace fallover
                     var message = "";
                     foreach (var item in resPr.GroupBy(xx => xx.Ip_uint).FirstOrDefault(xx => xx.Count() > 1))
                     {
-                        string temp = System.Environment.NewLine + " " + item.Ip + " : " + item.Alias;
-                        message += temp;
+                        message += System.Environment.NewLine + " " + item.Ip + " : " + item.Alias;
                     }
 
                     MessageBox.Show("Следующие PR-интерфейсы находятся в одной подсети:" + message, "Внимание!",
@@ -1911,8 +1904,7 @@ namespace fallover
                         var message = "";
                         foreach (var item in resSe.GroupBy(xx => xx.Ip_uint).FirstOrDefault(xx => xx.Count() > 1))
                         {
-                            string temp = System.Environment.NewLine + " " + item.Ip + " : " + item.Alias;
-                            message += temp;
+                            message += System.Environment.NewLine + " " + item.Ip + " : " + item.Alias;
                         }
 
                         MessageBox.Show("Следующие SE-интерфейсы находятся в одной подсети:" + message, "Внимание!",
@@ -2327,7 +2319,7 @@ namespace fallover
 
         private void ClearPassword_Click(object sender, RoutedEventArgs e)
         {
-            ActionSetPassword("set password " + string.Empty);
+            ActionSetPassword("set password ");
         }
 
         private void AcceptNewPassword_Click(object sender, RoutedEventArgs e)
@@ -2538,9 +2530,8 @@ namespace fallover
         private bool CheckAllowedIps()
         {
             var count = 0;
-            foreach (var o in BindingUserInterface.DataGridAllowedIP)
+            foreach (var item in BindingUserInterface.DataGridAllowedIP)
             {
-                var item = (AllowedIP) o;
                 if (item.Status)
                 {
                     count++;
@@ -2593,9 +2584,8 @@ namespace fallover
                     {
                         var status = data.Status ? "1" : "0";
                         sendCommand = "set allowed_ip_" + index.ToString() + " ";
-                        var temp = InterfacesListToAddAllowedIP[data.Interface];
                         sendCommand += functions.convetIptoULongAsString(data.IP) + ";" + data.Mask + ";" +
-                                       temp + ";" + status;
+                                       InterfacesListToAddAllowedIP[data.Interface] + ";" + status;
 
                         pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
 

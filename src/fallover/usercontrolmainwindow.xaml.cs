@@ -407,7 +407,6 @@ namespace fallover
                 if (settings != null)
                     if (settings.readyToAcceptMessages)
                     {
-                        packetAccepted = false;
                         packetAccepted = settings.UpdateForm(message);
                         if (!packetAccepted)
                             packetAccepted = settings.UpdateEthForm(message);
@@ -861,7 +860,7 @@ namespace fallover
                     waitingForAnswerTCS = new TaskCompletionSource<bool>();
                     // The request is enqueued and the queue run at once; the wait completes from
                     // the answer handler with true or from the timeout with false.
-                    pcapHandler.RequestEnqueue(selectedCPU, "check password " + string.Empty, 3000);
+                    pcapHandler.RequestEnqueue(selectedCPU, "check password ", 3000);
                     pcapHandler.CheckQueue();
 
                     await waitingForAnswerTCS.Task;
