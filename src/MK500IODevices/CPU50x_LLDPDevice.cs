@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using System.Text;
+using StaticNames;
 
 namespace MK500IODevices
 {
@@ -638,11 +639,11 @@ namespace MK500IODevices
                 viewData.SwVersion = idData[idDataSwVersion];
                 if (idData[idDataNameIndex].Contains("504"))
                 {
-                    viewData.AuthCheckIsEnabled = Extensions.VersionIsFreshEnough(viewData.SwVersion, "0.0.1.1");
+                    viewData.AuthCheckIsEnabled = Extensions.VersionIsFreshEnough(viewData.SwVersion, OthersParameters.MIN_VERSION_CODESYS_AUTHCHECK);
                 }
                 else
                 {
-                    viewData.AuthCheckIsEnabled = Extensions.VersionIsFreshEnough(viewData.SwVersion, "1.3.6.0");
+                    viewData.AuthCheckIsEnabled = Extensions.VersionIsFreshEnough(viewData.SwVersion, OthersParameters.MIN_VERSION_ISAGRAF_AUTHCHECK);
                 }
                 string ip0 = String.Concat(IPAddress.Parse(idData[idDataEth0IPIndex]).ToString(),
                     "|",
@@ -758,12 +759,12 @@ namespace MK500IODevices
 
         public void setExtProductCode(int slot, string productCode)
         {
-            if ((slot >= 1) && (slot <= 4))
+            if ((slot >= 1) && (slot <= CPU503_maxExts))
             {
                 ExtsPresents[slot] = productCode;
                 if (productCode == MK546)
                 {
-                    int i = slot * 4 + 1;
+                    int i = slot * CPU503_maxEthInExt + 1;
                     PowerlinkEthNames[CPU503].Add("eth_" + i.ToString());
                 }
             }
@@ -796,9 +797,9 @@ namespace MK500IODevices
                     else
                     {
                         int eth_num = Convert.ToInt32(eth_name.Replace("eth_", ""));
-                        int slot = (eth_num - 1) / 4;
-                        int eth_num_in_base = ((eth_num - 1) % 4) + 1;
-                        if ((slot >= 1) && (slot <= 4))
+                        int slot = (eth_num - 1) / CPU503_maxEthInExt;
+                        int eth_num_in_base = ((eth_num - 1) % CPU503_maxEthInExt) + 1;
+                        if ((slot >= 1) && (slot <= CPU503_maxExts))
                         {
                             string ExtProductCode = ExtsPresents[slot];
                             string Prefix = ExtsPrefixes[slot];

@@ -1,4 +1,5 @@
 using MK500IODevices;
+using StaticNames;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
@@ -62,7 +63,7 @@ namespace fallover
             // module's prefix.
             string passwordHash = PasswordManager.HashValue(cpu, password);
             waitingForAnswerTCS = new TaskCompletionSource<bool>();
-            pcapHandler.RequestEnqueue(cpu, "check password " + passwordHash, 3000);
+            pcapHandler.RequestEnqueue(cpu, "check password " + passwordHash, OthersParameters.ANSWER_TIMEOUT);
             pcapHandler.onCPU501AnswerReceived += AnswerReceivedHandler;
             pcapHandler.TimeIsUp += TimeoutHandler;
             // Resumes on the UI thread, so the status bar and DialogResult can be set directly

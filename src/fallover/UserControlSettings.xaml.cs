@@ -12,6 +12,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 using MK500IODevices;
+using StaticNames;
 using TimeZoneConverter;
 
 namespace fallover
@@ -163,7 +164,7 @@ namespace fallover
         {
             uiContext.Send(_ =>
             {
-                for (var index = 0; index < 4; index++)
+                for (var index = 0; index < RsyslogRules.countIpRsyslog; index++)
                 {
                     BindingUserInterface.RsyslogNetworkSettings.Add(new RsyslogIpSettings
                     {
@@ -261,7 +262,7 @@ namespace fallover
                     for (var index = 1; index <= maxEth; index++)
                     {
                         sendCommand = "get eth_" + index.ToString() + ";";
-                        pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+                        pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
                     }
 
                     if (!currentCPU.isDeviceCPU503() && !currentCPU.isDeviceCPU504())
@@ -283,7 +284,7 @@ namespace fallover
                     accepted = true;
                     try
                     {
-                        for (var ext = 1; ext <= Math.Min(currentParams.Count - 1, 4); ext++)
+                        for (var ext = 1; ext <= Math.Min(currentParams.Count - 1, CPU50x_LLDPDevice.CPU503_maxExts); ext++)
                         {
                             extProductCode = currentParams[ext];
                             currentCPU.setExtProductCode(ext, extProductCode);
@@ -291,10 +292,10 @@ namespace fallover
                             currentCPU.ExtsEths.TryGetValue(extProductCode, out maxEth);
                             if (maxEth > 0)
                             {
-                                for (var index = ext * 4 + 1; index <= ext * 4 + maxEth; index++)
+                                for (var index = ext * CPU50x_LLDPDevice.CPU503_maxEthInExt + 1; index <= ext * CPU50x_LLDPDevice.CPU503_maxEthInExt + maxEth; index++)
                                 {
                                     sendCommand = "get eth_" + index.ToString() + ";";
-                                    pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+                                    pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
                                 }
                             }
                         }
@@ -331,7 +332,7 @@ namespace fallover
                     for (var index = 1; index <= maxRoutes; index++)
                     {
                         sendCommand = "get route_" + index.ToString() + ";";
-                        pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+                        pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
                     }
                 }
                 catch (Exception ex)
@@ -355,7 +356,7 @@ namespace fallover
                     for (var index = 1; index <= int.Parse(currentParams[1]); index++)
                     {
                         sendCommand = "get allowed_ip" + string.Format("_{0}", index);
-                        pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+                        pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
                     }
                 }
                 else if (currentParams.Count == 5)
@@ -526,44 +527,44 @@ namespace fallover
                     apps_versions["ISaVM"] = appsVersion[6];
                 }
 
-                rsyslogSupport = apps_versions["PLCConfigServer"].VersionIsFreshEnough("0.10.1.2");
+                rsyslogSupport = apps_versions["PLCConfigServer"].VersionIsFreshEnough(OthersParameters.PLC_CONFIG_SERVER_MIN_RSYSLOG);
                 GetRsyslogData();
-                if (apps_versions["PLCConfigServer"].VersionIsFreshEnough("1.0.2.0"))
+                if (apps_versions["PLCConfigServer"].VersionIsFreshEnough(OthersParameters.PLC_CONFIG_SERVER_MIN_NTPSERVER_CONFIG))
                 {
                     BindingUserInterface.NTPserverControlsVisibility = Visibility.Visible;
                 }
 
-                if (apps_versions["PLCConfigServer"].VersionIsFreshEnough("1.0.2.2"))
+                if (apps_versions["PLCConfigServer"].VersionIsFreshEnough(OthersParameters.PLC_CONFIG_SERVER_MIN_FTP_PASSWORD_CHANGE))
                 {
                     BindingUserInterface.FTPpasswordControlsVisibility = Visibility.Visible;
                 }
 
-                if (apps_versions["PLCConfigServer"].VersionIsFreshEnough("1.1.0.1"))
+                if (apps_versions["PLCConfigServer"].VersionIsFreshEnough(OthersParameters.PLC_CONFIG_SERVER_MIN_NTP_SYNC))
                 {
                     BindingUserInterface.NTPsyncControlsVisibility = Visibility.Visible;
                 }
 
                 if (!currentCPU.DeviceIsSimulator() &&
-                    apps_versions["PLCConfigServer"].VersionIsFreshEnough("1.1.0.4"))
+                    apps_versions["PLCConfigServer"].VersionIsFreshEnough(OthersParameters.PLC_CONFIG_SERVER_MIN_INTERFACE_OFF))
                 {
                     interfaceOffVisibility = Visibility.Visible;
                 }
 
-                if (apps_versions["PLCConfigServer"].VersionIsFreshEnough("1.1.0.5"))
+                if (apps_versions["PLCConfigServer"].VersionIsFreshEnough(OthersParameters.PLC_CONFIG_SERVER_MIN_MASKING))
                 {
                     BindingUserInterface.MaskIpsBoxVisibility = Visibility.Visible;
                     currentCPU.MaskIpsSupport = true;
                     GetMaskIps();
                 }
 
-                opcUaSupport = apps_versions["PLCConfigServer"].VersionIsFreshEnough("1.1.0.0");
+                opcUaSupport = apps_versions["PLCConfigServer"].VersionIsFreshEnough(OthersParameters.PLC_CONFIG_SERVER_MIN_OPCUA);
                 if (currentCPU.DeviceIsSimulator())
                 {
                     allowedIpSupport = false;
                 }
                 else
                 {
-                    allowedIpSupport = apps_versions["PLCConfigServer"].VersionIsFreshEnough("1.0.1.1");
+                    allowedIpSupport = apps_versions["PLCConfigServer"].VersionIsFreshEnough(OthersParameters.PLC_CONFIG_SERVER_MIN_ALLOWED_IP);
                 }
 
                 BindingUserInterface.AllowedIpSupport = allowedIpSupport;
@@ -611,7 +612,7 @@ namespace fallover
                         AddIsagrafMessageToList(currentParams[1], currentParams[2], currentParams[3],
                             currentParams[4], currentParams[5]);
                         sendCommand = "get next_message;";
-                        pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+                        pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
                     }
                 }
                 catch (Exception ex)
@@ -634,7 +635,7 @@ namespace fallover
         private void ApplyRsyslogData(List<string> logData)
         {
             currentRsyslogParamsIP = logData.FindAll(x => x.StartsWith("ip:"));
-            for (var i = 0; i < 4; i++)
+            for (var i = 0; i < RsyslogRules.countIpRsyslog; i++)
             {
                 if (i < logData.FindAll(x => x.StartsWith("ip:")).Count)
                 {
@@ -722,7 +723,7 @@ namespace fallover
 
             currentParams = ethData.Split(';').ToList();
             if (currentParams[0].StartsWith("eth") && currentParams[0].Length >= "eth".Length + 1 &&
-                currentParams.Count >= 9)
+                currentParams.Count >= EthStateParameters.ETH_FIELDS_COUNT)
             {
                 accepted = true;
                 if (BindingUserInterface.LoadBarValue >= 90)
@@ -834,7 +835,7 @@ namespace fallover
 
             currentParams = routeData.Split(';').ToList();
             if (currentParams[0].StartsWith("route_") && currentParams[0].Length >= "route_".Length + 1 &&
-                currentParams.Count >= 5)
+                currentParams.Count >= EthStateParameters.ROUTE_FIELDS_COUNT)
             {
                 accepted = true;
                 if (BindingUserInterface.LoadBarValue >= 90)
@@ -905,9 +906,9 @@ namespace fallover
         public void GetAppsStateAndVersion()
         {
             sendCommand = "get apps_state;";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
             sendCommand = "get apps_version;";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void UseGatewayBox_onCheck(object sender, EventArgs e)
@@ -1134,25 +1135,25 @@ namespace fallover
         private void GetEthernetFromDevice()
         {
             sendCommand = "get eth_count;";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void GetRoutesFromDevice()
         {
             sendCommand = "get route_count;";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void ClearRoutesOnDevice()
         {
             sendCommand = "clear route;";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void ClearAllowedIps()
         {
             sendCommand = "clear allowed_ip";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void GetExtsFromDevice()
@@ -1161,7 +1162,7 @@ namespace fallover
             {
                 currentCPU.clearCPUPowerlinkEthNames(currentCPU.ProductCode);
                 sendCommand = "get exts;";
-                pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+                pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
             }
         }
 
@@ -1204,25 +1205,25 @@ namespace fallover
         private void GetCurrentDateTime()
         {
             sendCommand = "get currentdt;";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void GetCurrentTimeZone()
         {
             sendCommand = "get currenttz;";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void GetCurrenNTP()
         {
             sendCommand = "get ntp;";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void SendCurrentDateTime(string currentDT)
         {
             sendCommand = "set currentdt " + currentDT + ";";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void SendCurrentTimeZone(string currentTZ)
@@ -1233,7 +1234,7 @@ namespace fallover
                 TZConvert.allTimeZoneIdMap.TryGetValue(selectedIndex, out var zoneId);
                 var ianaZone = TZConvert.WindowsToIana(zoneId, "001");
                 sendCommand = "set currenttz \"" + ianaZone + "\";";
-                pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+                pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
             }
             catch (Exception ex)
             {
@@ -1246,25 +1247,25 @@ namespace fallover
         {
             sendCommand = "set ntp " + BindingUserInterface.CurrentPrimaryNtpText + ";" +
                           BindingUserInterface.CurrentSecondaryNtpText + ";";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void SendNTPStart()
         {
             sendCommand = "start ntp;";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void SendNTPRestart()
         {
             sendCommand = "restart ntp;";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void SendNTPStop()
         {
             sendCommand = "stop ntp;";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void SendNTPserverStateChange()
@@ -1278,7 +1279,7 @@ namespace fallover
                 sendCommand = "stop ntpserver;";
             }
 
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void SendNTPserverSyncStateChange()
@@ -1292,31 +1293,31 @@ namespace fallover
                 sendCommand = "stop ntp_cpusync;";
             }
 
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void SendStopPLC()
         {
             sendCommand = "stop plc_serialmonitor;";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void SendStartPLC()
         {
             sendCommand = "start plc_serialmonitor;";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void WebserverStartButton_Click(object sender, RoutedEventArgs e)
         {
             sendCommand = "start webserver;";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void WebserverStopButton_Click(object sender, RoutedEventArgs e)
         {
             sendCommand = "stop webserver;";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void PlcStartButton_Click(object sender, RoutedEventArgs e)
@@ -1339,7 +1340,7 @@ namespace fallover
                 Cursor = Cursors.Wait;
                 pcapHandler.queueIsReady = false;
                 sendCommand = "stop plc_serialmonitor;";
-                pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+                pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
                 ShowWaitForm();
                 GetAppsStateAndVersion();
                 Cursor = Cursors.Arrow;
@@ -1356,7 +1357,7 @@ namespace fallover
                 Cursor = Cursors.Wait;
                 pcapHandler.queueIsReady = false;
                 sendCommand = "restart plc_serialmonitor;";
-                pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+                pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
                 ShowWaitForm();
                 GetAppsStateAndVersion();
                 Cursor = Cursors.Arrow;
@@ -1749,7 +1750,7 @@ namespace fallover
         private void GetSpecialsFromDevice()
         {
             sendCommand = "get specials;";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void SendEthToDevice()
@@ -1771,7 +1772,7 @@ namespace fallover
                                + functions.convetIptoULongAsString(Convert.ToInt32(data.UseGateway).ToString()) + ";"
                                + functions.convetIptoULongAsString(data.IP_Secondary);
 
-                pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+                pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
             }
         }
 
@@ -1942,7 +1943,7 @@ namespace fallover
                     sendCommand += functions.convetIptoULongAsString(data.Subnet) + ";" + data.Mask + ";" +
                                    functions.convetIptoULongAsString(data.Gateway);
 
-                    pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+                    pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
 
                     ++index;
                 }
@@ -2001,7 +2002,7 @@ namespace fallover
             }
 
 
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void IPInterfaceCombo_SelectChanged(object sender, EventArgs e)
@@ -2077,7 +2078,7 @@ namespace fallover
         {
             sendCommand = "apply netconfig";
 
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
 
@@ -2090,7 +2091,7 @@ namespace fallover
                 MessageBoxResult.Yes)
             {
                 sendCommand = "clear firmware;";
-                pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+                pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
                 ShowWaitForm();
             }
         }
@@ -2100,26 +2101,26 @@ namespace fallover
             if (!currentCPU.isDeviceCPU545() && rsyslogSupport)
             {
                 sendCommand = "get rsyslog;";
-                pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+                pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
             }
         }
 
         private void GetLastIsagrafMessage_Click(object sender, RoutedEventArgs e)
         {
             sendCommand = "get first_message;";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void GetLastIsagrafMessage()
         {
             sendCommand = "get first_message;";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void GetAllIsagrafMessage_Click(object sender, RoutedEventArgs e)
         {
             sendCommand = "get next_message;";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void AddIsagrafMessageToList(string ts, string type, string code, string param, string message)
@@ -2165,7 +2166,7 @@ namespace fallover
                 sendCommand += BindingUserInterface.RsyslogSdcardBool ? "mmc;" : null;
                 sendCommand += BindingUserInterface.RsyslogUpdateBool ? "upd;" : null;
 
-                pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+                pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
                 Thread.Sleep(100);
                 // Обновляем данные. 
                 GetRsyslogData();
@@ -2215,12 +2216,12 @@ namespace fallover
             if (BindingUserInterface.RsyslogStateContentButton == "Выключить")
             {
                 sendCommand = "stop rsyslog;";
-                pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+                pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
             }
             else if (BindingUserInterface.RsyslogStateContentButton == "Включить")
             {
                 sendCommand = "start rsyslog;";
-                pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+                pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
             }
             // Обновляем данные. 
             GetRsyslogData();
@@ -2376,7 +2377,7 @@ namespace fallover
             waitingForAllowedIpStatusTCS = new TaskCompletionSource<bool>();
 
             sendCommand = "get allowed_ip;";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
 
             await waitingForAllowedIpStatusTCS.Task;
         }
@@ -2450,14 +2451,14 @@ namespace fallover
         {
             if (BindingUserInterface.ChangeAllowedIpStatusTbContent == "Включён")
             {
-                pcapHandler.RequestEnqueue(currentCPU, "stop allowed_ip", 3000);
+                pcapHandler.RequestEnqueue(currentCPU, "stop allowed_ip", OthersParameters.ANSWER_TIMEOUT);
             }
             else if (CheckAllowedIps())
             {
                 if (SendAllowedIpsToDevice())
                 {
                     ApplyAllowedIp();
-                    pcapHandler.RequestEnqueue(currentCPU, "start allowed_ip", 3000);
+                    pcapHandler.RequestEnqueue(currentCPU, "start allowed_ip", OthersParameters.ANSWER_TIMEOUT);
                 }
             }
 
@@ -2587,7 +2588,7 @@ namespace fallover
                         sendCommand += functions.convetIptoULongAsString(data.IP) + ";" + data.Mask + ";" +
                                        InterfacesListToAddAllowedIP[data.Interface] + ";" + status;
 
-                        pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+                        pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
 
                         ++index;
                     }
@@ -2611,7 +2612,7 @@ namespace fallover
 
         private void ApplyAllowedIp()
         {
-            pcapHandler.RequestEnqueue(currentCPU, "apply allowed_ip", 3000);
+            pcapHandler.RequestEnqueue(currentCPU, "apply allowed_ip", OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void AllowedIpButtonGet_Click(object sender, RoutedEventArgs e)
@@ -2623,7 +2624,7 @@ namespace fallover
         private void GetAllowedIpCount()
         {
             sendCommand = "get allowed_ip_count";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         protected override void OnClosing(CancelEventArgs e)
@@ -2701,13 +2702,13 @@ namespace fallover
         private void GetMaskIps()
         {
             sendCommand = "get mask_ip_addresses";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void SetMaskIps()
         {
             sendCommand = "set mask_ip_addresses " + (BindingUserInterface.MaskIps ? "1" : "0");
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
 
             GetMaskIps();
         }
@@ -2850,7 +2851,7 @@ namespace fallover
             }
 
             sendCommand = "apply encrypt setting " + keyFilename + ";" + certFilename + ";";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void GetEncryptSettings_Click(object sender, RoutedEventArgs e)
@@ -2863,27 +2864,27 @@ namespace fallover
             if (opcUaSupport)
             {
                 sendCommand = "get encrypt setting";
-                pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+                pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
             }
         }
 
         private void DeleteEncryptSettings_Click(object sender, RoutedEventArgs e)
         {
             sendCommand = "delete encrypt setting";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void GenerateKeyForEncrypt_Click(object sender, RoutedEventArgs e)
         {
             sendCommand = "set default encrypt setting";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 120000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.WAITING_FOR_ENCRYPT_SETTINGS);
             ShowWaitForm();
         }
 
         private void MoveEncryptSettings_Click(object sender, RoutedEventArgs e)
         {
             sendCommand = "move encrypt setting";
-            pcapHandler.RequestEnqueue(currentCPU, sendCommand, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, sendCommand, OthersParameters.ANSWER_TIMEOUT);
         }
 
         private void IsIpPreviewTextInput(object sender, TextCompositionEventArgs e)
@@ -2924,7 +2925,7 @@ namespace fallover
             SettingsTab.IsEnabled = false;
 
             waitingForAnswerTCS = new TaskCompletionSource<bool>();
-            pcapHandler.RequestEnqueue(currentCPU, newPassword, 3000);
+            pcapHandler.RequestEnqueue(currentCPU, newPassword, OthersParameters.ANSWER_TIMEOUT);
             await waitingForAnswerTCS.Task;
             if (waitingForAnswerTCS.Task.Result)
             {

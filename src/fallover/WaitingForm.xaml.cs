@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
+using StaticNames;
 
 namespace fallover
 {
@@ -58,7 +59,7 @@ namespace fallover
                 this.stepTimer.IsEnabled = false;
             }
             // Each Start waits 5000 ms for its step.
-            this.stepTimer.Interval = TimeSpan.FromMilliseconds(5000);
+            this.stepTimer.Interval = TimeSpan.FromMilliseconds(OthersParameters.WAITING_FOR_CMD_TIMER_TICK);
             this.stepTimer.IsEnabled = true;
         }
         private void StepTimer_Tick(object sender, EventArgs e)

@@ -10,6 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using MK500IODevices;
+using StaticNames;
 using Microsoft.Win32;
 using Form = System.Windows.Forms.Form;
 
@@ -49,7 +50,7 @@ namespace fallover
             this.standalone = standalone;
             DataContext = BindingUserInterface;
             InitializeComponent();
-            logger.LogWrite(LogWriter.logLevel.None, "v5.1.0.6");
+            logger.LogWrite(LogWriter.logLevel.None, "v" + ApplicationInfo.APP_VERSION);
             logger.LogWrite(LogWriter.logLevel.Debug, "Components initialized.");
             InitPcapHandler();
             logger.LogWrite(LogWriter.logLevel.Debug, "Pcap handler initialized.");
@@ -243,7 +244,7 @@ namespace fallover
             // Commands in this list are not expected to answer, so a timeout for them is silent;
             // the check is a substring test against one long string, so any request that is a
             // fragment of it (after trimming ';') is also silenced.
-            if (!"start plc_serialmonitor stop plc_serialmonitor restart plc_serialmonitor clear firmware start webserver stop webserver apply system patch start diag collection apply netconfig".Contains(selectedCPU.lastRequest.Trim(';')))
+            if (!GlobalCommands.CMDS_SET_PROLONGED.Contains(selectedCPU.lastRequest.Trim(';')))
             {
                 // The prompt runs through the settings window's context; with no settings window
                 // open, nothing is shown.
@@ -756,8 +757,8 @@ namespace fallover
                             return;
                         }
 
-                        if (selectedCPU.DeviceHasCodesys() && DeviceListViewFromCPU[DeviceList.SelectedIndex].SwVersion.VersionIsFreshEnough("0.0.2.8") ||
-                            DeviceListViewFromCPU[DeviceList.SelectedIndex].SwVersion.VersionIsFreshEnough("1.3.8.0"))
+                        if (selectedCPU.DeviceHasCodesys() && DeviceListViewFromCPU[DeviceList.SelectedIndex].SwVersion.VersionIsFreshEnough(OthersParameters.MIN_VERSION_CODESYS_WINSCP) ||
+                            DeviceListViewFromCPU[DeviceList.SelectedIndex].SwVersion.VersionIsFreshEnough(OthersParameters.MIN_VERSION_ISAGRAF_WINSCP))
                         {
                             cmd = "\"" + winscp_path + "\" ftps://FTP_USER:FTP_PASSWORD@" + ftpAddress + ":21/ /explicit";
                         }
@@ -804,7 +805,7 @@ namespace fallover
 
                         blinkLengthTimer.Start();
 
-                        pcapHandler.RequestEnqueue(selectedCPU, "start diag collection", 3000);
+                        pcapHandler.RequestEnqueue(selectedCPU, "start diag collection", OthersParameters.ANSWER_TIMEOUT);
                         logger.LogWrite(LogWriter.logLevel.Testing, "****Apply_diagnostic_patch_button.****");
                     }
                     catch (Exception ex)
@@ -830,7 +831,7 @@ namespace fallover
                     StopCycle();
 
                     blinkLengthTimer.Start();
-                    pcapHandler.RequestEnqueue(selectedCPU, "apply system patch", 3000);
+                    pcapHandler.RequestEnqueue(selectedCPU, "apply system patch", OthersParameters.ANSWER_TIMEOUT);
                     logger.LogWrite(LogWriter.logLevel.Debug, "****Apply_system_patch_button.****");
                 }
                 catch (Exception ex)
@@ -860,7 +861,7 @@ namespace fallover
                     waitingForAnswerTCS = new TaskCompletionSource<bool>();
                     // The request is enqueued and the queue run at once; the wait completes from
                     // the answer handler with true or from the timeout with false.
-                    pcapHandler.RequestEnqueue(selectedCPU, "check password ", 3000);
+                    pcapHandler.RequestEnqueue(selectedCPU, "check password ", OthersParameters.ANSWER_TIMEOUT);
                     pcapHandler.CheckQueue();
 
                     await waitingForAnswerTCS.Task;
