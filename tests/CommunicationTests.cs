@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using ControllerStandIn;
 using MK500IODevices;
+using StaticNames;
 using Xunit;
 
 namespace fallover.Tests
@@ -61,7 +62,7 @@ namespace fallover.Tests
         private CPU50x_LLDPDevice Request(CPU50x_LLDPDevice cpu, string command, string expected)
         {
             lock (events) events.Clear();
-            handler.RequestEnqueue(cpu, command, 3000);
+            handler.RequestEnqueue(cpu, command, OthersParameters.ANSWER_TIMEOUT);
             WaitFor(() => Events().Contains("empty"));
             Assert.Equal(new[] {expected, "empty"}, Events());
             return cpu;
@@ -141,7 +142,7 @@ namespace fallover.Tests
                 var cpu = FindByIp();
                 var parts = new List<string>();
                 handler.onCPU501AnswerReceived += (sender, key) => parts.Add(handler.getCPU(key).lastResponseFull);
-                handler.RequestEnqueue(cpu, "get apps_version;", 3000);
+                handler.RequestEnqueue(cpu, "get apps_version;", OthersParameters.ANSWER_TIMEOUT);
                 WaitFor(() => Events().Contains("empty"));
                 handler.stopUDPListener();
 
@@ -164,8 +165,8 @@ namespace fallover.Tests
                 controller.Start();
                 var cpu = FindByIp();
                 handler.onCPU501AnswerReceived += (sender, key) => throw new InvalidOperationException();
-                handler.RequestEnqueue(cpu, "get eth_count;", 3000);
-                handler.RequestEnqueue(cpu, "get ntp;", 3000);
+                handler.RequestEnqueue(cpu, "get eth_count;", OthersParameters.ANSWER_TIMEOUT);
+                handler.RequestEnqueue(cpu, "get ntp;", OthersParameters.ANSWER_TIMEOUT);
                 WaitFor(() => Events().Contains("empty"));
                 handler.stopUDPListener();
 
